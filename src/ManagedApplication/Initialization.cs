@@ -44,6 +44,7 @@ namespace ManagedApplication
             // The tab is added before the quit handler is wired.
             SMCUI.smAddLorreZoTab(new ResultBuffer());
             SMReactors.LorreZoReactors();
+            SMReactors.LorreZoReactorsNew();
         }
 
         public void Terminate()
