@@ -32,9 +32,8 @@ catch (Exception)
 }
 
 string line;
-while ((line = Console.ReadLine()) != null && line.Trim() != "QUIT")
+while ((line = Console.ReadLine()?.Trim()) != null && line != "QUIT")
 {
-    line = line.Trim();
     if (line == "CLOSE")
         Application.DocumentManager.Close();
     else if (line == "RIBBON")
