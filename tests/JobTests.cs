@@ -99,11 +99,15 @@ namespace ManagedApplication.Tests
             Assert.Equal(before, File.ReadAllText(menu));
         }
 
-        [Fact]
-        public void AddSetupPanel_AddsPanelButtonsMacrosAndReferenceOnce()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AddSetupPanel_AddsPanelButtonsMacrosAndReferenceOnce(bool tabFirst)
         {
-            SMCUI.smAddLorreZoTab(new ResultBuffer());
+            if (tabFirst)
+                SMCUI.smAddLorreZoTab(new ResultBuffer());
             SMCUI.smAddSetupPanel(new ResultBuffer());
+            Assert.Equal("Id_LorreZoAppSetup", Read().MenuGroup.RibbonRoot.FindTab(TabId).Items.Single().PanelId);
             SMCUI.smAddSetupPanel(new ResultBuffer());
 
             CustomizationSection cs = Read();
@@ -117,7 +121,7 @@ namespace ManagedApplication.Tests
         }
 
         [Fact]
-        public void SmartRemoveAppTab_RemovesAppMenusCurrentReferenceTabAndPanels()
+        public void SmartRemoveAppTab_RemovesAppMenusReferencesTabAndPanels()
         {
             SMCUI.smAddLorreZoTab(new ResultBuffer());
             SMCUI.smAddSetupPanel(new ResultBuffer());
@@ -134,8 +138,7 @@ namespace ManagedApplication.Tests
 
             cs = Read();
             Assert.Equal(new[] { partials[2], missing }, cs.PartialCuiFiles);
-            Assert.Empty(cs.Workspaces[0].WorkspaceRibbonRoot.WorkspaceTabs);
-            Assert.Single(cs.Workspaces[1].WorkspaceRibbonRoot.WorkspaceTabs);
+            Assert.All(cs.Workspaces, ws => Assert.Empty(ws.WorkspaceRibbonRoot.WorkspaceTabs));
             Assert.Null(cs.MenuGroup.RibbonRoot.FindTab(TabId));
             Assert.Empty(cs.MenuGroup.RibbonRoot.RibbonPanelSources);
         }

@@ -271,10 +271,6 @@ namespace LorreZo
                     ribbonTabSourceReference = WSRibbonTabSourceReference.Create(rTabSrc1);
                     ribbonTabSourceReference.SetParent(wsRibbonRootR1);
                     wsRibbonRootR1.WorkspaceTabs.Add(ribbonTabSourceReference);
-                    // This placeholder is not added to the tab. It stays non-null, so the
-                    // panel-adding step below is skipped on the call that first creates the
-                    // workspace reference.
-                    ribbonPanelSourceReference = new RibbonPanelSourceReference(rTabSrc1);
                 }
 
                 RibbonPanelSourceReferenceCollection ribPanSrcRefCol = rTabSrc1.Items;
@@ -360,25 +356,30 @@ namespace LorreZo
                 RibbonRoot ribbonRootR1 = cs.MenuGroup.RibbonRoot;
                 WSRibbonTabSourceReference ribbonTabSourceReference = null;
 
-                // Only the current workspace loses its tab reference; references in other
-                // workspaces stay in place.
+                // If the current workspace name is not found, the indexer throws and the catch ends
+                // the method before the tab is removed. Every workspace loses its tab reference, as
+                // smAddLorreZoTab gives one to each, so none is left pointing at the removed tab.
                 int index = cs.Workspaces.IndexOfWorkspaceName(wsCurrent);
                 WSRibbonRoot wsRibbonRootR1 = cs.Workspaces[index].WorkspaceRibbonRoot;
 
-                WorkspaceRibbonTabCollection wsTabCol = wsRibbonRootR1.WorkspaceTabs;
-                foreach (WSRibbonTabSourceReference trab in wsTabCol)
+                foreach (Workspace ws in cs.Workspaces)
                 {
-                    if (trab.TabId == "ID_LorreZoAppHome")
+                    WorkspaceRibbonTabCollection wsTabCol = ws.WorkspaceRibbonRoot.WorkspaceTabs;
+                    ribbonTabSourceReference = null;
+                    foreach (WSRibbonTabSourceReference trab in wsTabCol)
                     {
-                        ribbonTabSourceReference = trab;
-                        break;
+                        if (trab.TabId == "ID_LorreZoAppHome")
+                        {
+                            ribbonTabSourceReference = trab;
+                            break;
+                        }
                     }
-                }
-                if (ribbonTabSourceReference != null)
-                {
-                    // Removal happens after the loop has ended, because changing the collection
-                    // inside the foreach would throw.
-                    wsTabCol.Remove(ribbonTabSourceReference);
+                    if (ribbonTabSourceReference != null)
+                    {
+                        // Removal happens after the loop has ended, because changing the collection
+                        // inside the foreach would throw.
+                        wsTabCol.Remove(ribbonTabSourceReference);
+                    }
                 }
 
                 //************ Remove tab and panels *********************
