@@ -112,15 +112,15 @@ namespace LorreZo
                     WorkspaceRibbonTabCollection wsTabCol = wsRibbonRoot.WorkspaceTabs;
 
                     ribbonTabSourceReference = null;
-                    foreach (WSRibbonTabSourceReference trab in wsTabCol)
+                    foreach (WSRibbonTabSourceReference tabRef in wsTabCol)
                     {
-                        if (trab.TabId == "ID_LorreZoAppHome")
+                        if (tabRef.TabId == "ID_LorreZoAppHome")
                         {
-                            ribbonTabSourceReference = trab;
+                            ribbonTabSourceReference = tabRef;
                             // A reference that exists but is hidden is turned back on rather than
                             // duplicated.
-                            if (!trab.Show)
-                                trab.Show = true;
+                            if (!tabRef.Show)
+                                tabRef.Show = true;
                             break;
                         }
                     }
@@ -255,13 +255,13 @@ namespace LorreZo
                 WorkspaceRibbonTabCollection tabCol = wsRibbonRootR1.WorkspaceTabs;
 
                 ribbonTabSourceReference = null;
-                foreach (WSRibbonTabSourceReference trab in tabCol)
+                foreach (WSRibbonTabSourceReference tabRef in tabCol)
                 {
-                    if (trab.TabId == "ID_LorreZoAppHome")
+                    if (tabRef.TabId == "ID_LorreZoAppHome")
                     {
-                        ribbonTabSourceReference = trab;
-                        if (!trab.Show)
-                            trab.Show = true;
+                        ribbonTabSourceReference = tabRef;
+                        if (!tabRef.Show)
+                            tabRef.Show = true;
                         break;
                     }
                 }
@@ -366,11 +366,11 @@ namespace LorreZo
                 {
                     WorkspaceRibbonTabCollection wsTabCol = ws.WorkspaceRibbonRoot.WorkspaceTabs;
                     ribbonTabSourceReference = null;
-                    foreach (WSRibbonTabSourceReference trab in wsTabCol)
+                    foreach (WSRibbonTabSourceReference tabRef in wsTabCol)
                     {
-                        if (trab.TabId == "ID_LorreZoAppHome")
+                        if (tabRef.TabId == "ID_LorreZoAppHome")
                         {
-                            ribbonTabSourceReference = trab;
+                            ribbonTabSourceReference = tabRef;
                             break;
                         }
                     }
