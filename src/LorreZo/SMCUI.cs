@@ -192,33 +192,33 @@ namespace LorreZo
                     MacroGroup macG = cs.MenuGroup.MacroGroups[0];
                     rPanSrc.Items.Clear();
 
-                    RibbonRow rRow6 = new RibbonRow();
-                    rPanSrc.Items.Add(rRow6);
+                    RibbonRow setupRow = new RibbonRow();
+                    rPanSrc.Items.Add(setupRow);
 
-                    RibbonCommandButton rCBut7 = new RibbonCommandButton(rRow6);
-                    rCBut7.Text = "Drawing Setup";
+                    RibbonCommandButton setupButton = new RibbonCommandButton(setupRow);
+                    setupButton.Text = "Drawing Setup";
                     // The first button uses the large style and the second the small style; each
                     // sits in its own row.
                     MenuMacro m1 = macG.CreateMenuMacro("Drawing Setup", "^C^CSM_SETUP", "Id_SMBSETUP", "Display drawing setip options. ", MacroType.Standard, "SM_SETUP.bmp", "SM_SETUP.bmp", "Id_SMSETUP");
                     m1.macro.CLICommand = "SM_SETUP";
-                    rCBut7.MacroID = (m1.ElementID);
-                    rCBut7.ButtonStyle = RibbonButtonStyle.LargeWithText;
-                    rCBut7.KeyTip = "";
-                    rCBut7.TooltipTitle = "Drawing Setup...";
-                    rRow6.Items.Add(rCBut7);
+                    setupButton.MacroID = (m1.ElementID);
+                    setupButton.ButtonStyle = RibbonButtonStyle.LargeWithText;
+                    setupButton.KeyTip = "";
+                    setupButton.TooltipTitle = "Drawing Setup...";
+                    setupRow.Items.Add(setupButton);
 
-                    RibbonRow rRow7 = new RibbonRow();
-                    rPanSrc.Items.Add(rRow7);
+                    RibbonRow ctmRow = new RibbonRow();
+                    rPanSrc.Items.Add(ctmRow);
 
-                    RibbonCommandButton rCBut8 = new RibbonCommandButton(rRow7);
-                    rCBut8.Text = "Customization Template Manager";
+                    RibbonCommandButton ctmButton = new RibbonCommandButton(ctmRow);
+                    ctmButton.Text = "Customization Template Manager";
                     MenuMacro m2 = macG.CreateMenuMacro("Customization Template Manager", "^C^CSM_CTM", "Id_SMBCTM", "Create or modify customization templates", MacroType.Standard, "SM_CTM.BMP", "SM_CTM.BMP", "Id_SMCTM");
                     m2.macro.CLICommand = "SM_CTM";
-                    rCBut8.MacroID = (m2.ElementID);
-                    rCBut8.ButtonStyle = RibbonButtonStyle.SmallWithText;
-                    rCBut8.KeyTip = "";
-                    rCBut8.TooltipTitle = "Customization Template Manager";
-                    rRow7.Items.Add(rCBut8);
+                    ctmButton.MacroID = (m2.ElementID);
+                    ctmButton.ButtonStyle = RibbonButtonStyle.SmallWithText;
+                    ctmButton.KeyTip = "";
+                    ctmButton.TooltipTitle = "Customization Template Manager";
+                    ctmRow.Items.Add(ctmButton);
 
                     // The panel source is registered with the ribbon root only after its rows are
                     // filled.
