@@ -137,12 +137,12 @@ namespace LorreZo
                 //*************do it with all the workspaces ********************
 
                 //******** Find Panel ************
-                RibbonPanelSourceReferenceCollection rpsrc = rTabSrc1.Items;
-                foreach (RibbonPanelSourceReference rpSrc in rpsrc)
+                RibbonPanelSourceReferenceCollection ribPanSrcRefCol = rTabSrc1.Items;
+                foreach (RibbonPanelSourceReference rsSrcRef in ribPanSrcRefCol)
                 {
-                    if (rpSrc.PanelId == "Id_LorreZoAppHelp")
+                    if (rsSrcRef.PanelId == "Id_LorreZoAppHelp")
                     {
-                        ribbonPanelSourceReference = rpSrc;
+                        ribbonPanelSourceReference = rsSrcRef;
                         break;
                     }
                 }
