@@ -68,7 +68,6 @@ namespace LorreZo
                 menuName += ".cuix";
 
                 CustomizationSection cs = new CustomizationSection(menuName);
-                string dirPath = Path.GetDirectoryName(menuName);
                 string resPath = Path.Combine(SMDefaults.AssemblyLoadDirectory, "Resources");
 
                 RibbonRoot ribbonRootR1 = cs.MenuGroup.RibbonRoot;
@@ -201,7 +200,7 @@ namespace LorreZo
                     // sits in its own row.
                     MenuMacro m1 = macG.CreateMenuMacro("Drawing Setup", "^C^CSM_SETUP", "Id_SMBSETUP", "Display drawing setip options. ", MacroType.Standard, "SM_SETUP.bmp", "SM_SETUP.bmp", "Id_SMSETUP");
                     m1.macro.CLICommand = "SM_SETUP";
-                    setupButton.MacroID = (m1.ElementID);
+                    setupButton.MacroID = m1.ElementID;
                     setupButton.ButtonStyle = RibbonButtonStyle.LargeWithText;
                     setupButton.KeyTip = "";
                     setupButton.TooltipTitle = "Drawing Setup...";
@@ -214,7 +213,7 @@ namespace LorreZo
                     ctmButton.Text = "Customization Template Manager";
                     MenuMacro m2 = macG.CreateMenuMacro("Customization Template Manager", "^C^CSM_CTM", "Id_SMBCTM", "Create or modify customization templates", MacroType.Standard, "SM_CTM.BMP", "SM_CTM.BMP", "Id_SMCTM");
                     m2.macro.CLICommand = "SM_CTM";
-                    ctmButton.MacroID = (m2.ElementID);
+                    ctmButton.MacroID = m2.ElementID;
                     ctmButton.ButtonStyle = RibbonButtonStyle.SmallWithText;
                     ctmButton.KeyTip = "";
                     ctmButton.TooltipTitle = "Customization Template Manager";
@@ -226,8 +225,7 @@ namespace LorreZo
                 }
                 //************ Create Smart Setup *********************
 
-                RibbonTabSource rTabSrc1 = null;
-                rTabSrc1 = ribbonRootR1.FindTab("ID_LorreZoAppHome");
+                RibbonTabSource rTabSrc1 = ribbonRootR1.FindTab("ID_LorreZoAppHome");
                 // Same tab creation as in smAddLorreZoTab, so this method also works when that
                 // one has not run.
                 if (rTabSrc1 == null)
